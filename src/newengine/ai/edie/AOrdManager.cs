@@ -2774,9 +2774,9 @@ namespace com.zennedex.empire.newengine.ai.edie
                 return 1000;
             }
 
-            int av = player_.query_.attackProbability(aptr.utype_, aptr.owner_, aptr.readiness_, aptr.dmg_, dptr.utype_, dptr.owner_, dptr.readiness_, player_.map_.getMapLocation(loc.x, loc.y));
+            int prob = player_.query_.attackProbability(aptr.utype_, aptr.owner_, aptr.readiness_, aptr.dmg_, dptr.utype_, dptr.owner_, dptr.readiness_, player_.map_.getMapLocation(loc.x, loc.y));
 
-            av = (player_.value_of_unit(dptr) * av);
+            int av = (player_.value_of_unit(dptr) * prob);
             int mx_reduce = dptr.entry_.maxHits() - dptr.dmg_;
             // When one hit cannot finish the defender, av shrinks by 4*damage/(5*remaining hits);
             // damage 1 against 3 remaining keeps 4/15.
@@ -2790,7 +2790,7 @@ namespace com.zennedex.empire.newengine.ai.edie
                 return 0;
             }
 
-            int dv = player_.value_of_unit(aptr) * (100 - av);
+            int dv = player_.value_of_unit(aptr) * (100 - prob);
             mx_reduce = aptr.entry_.maxHits() - aptr.dmg_;
             if (dptr.entry_.damage() < mx_reduce) dv = (4 * dv * dptr.entry_.damage()) / (mx_reduce * 5);
             int temp = (av * 100) / (av + dv);
