@@ -65,6 +65,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 				else {
 					if (proj_ptr.type == AProj.P_PROTECT) {
 						if (city.owner_ != player_.position_) {
+							this.kill_proj (proj_ptr);
 							this.calc_proj (AProj.P_CAPTURE, cloc, city);
 						} 
 						else
@@ -72,6 +73,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 					} 
 					else if (proj_ptr.type == AProj.P_INVADE || proj_ptr.type == AProj.P_CAPTURE) {
 						if (city.owner_ == player_.position_) {
+							this.kill_proj (proj_ptr);
 							this.calc_proj (AProj.P_PROTECT, cloc, city);
 						} 
 						else
