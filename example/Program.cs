@@ -1,0 +1,114 @@
+// The start: plays the game's part on the stand-in game. It loads a scenario, asks EDIEAI for its
+// hints and build sets, creates a player for every AI seat, plays the turns, saves the players,
+// reloads them and plays one more turn. Most lines printed are the stand-in game's own account.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using com.zennedex.empire.ai.common.player;
+using com.zennedex.empire.common.game.hints;
+using com.zennedex.empire.newengine;
+using com.zennedex.empire.newengine.ai.edie;
+
+public static class Program {
+    public static int Main(string[] args) {
+        string scenario = "stubs/newengine/scenario.txt";
+        string save = "edie-save.xml";
+        string logDir = "logs";
+        string name = null;
+        string namesFile = null;
+        int turns = 30;
+        int seed = -1;
+        int holdAt = 0;
+        bool smack = false;
+        bool immune = false;
+        Game game;
+        try {
+            for (int i = 0; i < args.Length; i++) {
+                string a = args[i];
+                if (a == "--smack") smack = true;
+                else if (a == "--immune") immune = true;
+                else if (a == "--turns") turns = int.Parse(args[++i]);
+                else if (a == "--seed") seed = int.Parse(args[++i]);
+                else if (a == "--hold-at") holdAt = int.Parse(args[++i]);
+                else if (a == "--name") name = args[++i];
+                else if (a == "--names-file") namesFile = args[++i];
+                else if (a == "--save") save = args[++i];
+                else if (a == "--log") logDir = args[++i];
+                else if (a.StartsWith("--")) throw new ArgumentException("unknown option " + a);
+                else scenario = a;
+            }
+            game = Game.load(scenario, Console.Out);
+        } catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException || ex is ArgumentException
+                                     || ex is IOException || ex is UnauthorizedAccessException) {
+            Console.WriteLine("error: " + ex.Message);
+            return 2;
+        }
+        if (seed >= 0) game.seed_ = seed;
+        Directory.CreateDirectory(logDir);
+
+        EDIEAI factory = new EDIEAI();
+        CDLLHints hints = factory.getHints();
+        Console.WriteLine("AI " + hints.info_.key_ + " \"" + hints.info_.name_ + "\" version " + hints.info_.getValue());
+        foreach (CDLLInfo h in hints.hints_.Values) Console.WriteLine("  hint " + h.key_ + " \"" + h.name_ + "\" = " + h.getValue());
+        Console.WriteLine("build sets: " + string.Join(" ", factory.bestBuildSets()));
+
+        for (int s = 0; s < game.seats_.Count; s++) {
+            Seat seat = game.seats_[s];
+            if (seat.human_) continue;
+            CDLLHints h = hints.copy();
+            h.hints_["TSMACK"].setValue(smack ? "true" : "false");
+            h.hints_[AIPlayerData.IMMUNE].setValue(immune ? "true" : "false");
+            if (name != null) h.hints_[AIPlayerData.GENERAL_NAME].setValue(name);
+            if (namesFile != null) h.hints_[AIPlayerData.GENERAL_FILE_NAME].setValue(namesFile);
+            AIPlayer p = factory.createAIPlayer(s, logDir, seat.logName_, h, seat, seat, seat, seat, 1);
+            game.attach(s, p);
+            seat.say("created through createAIPlayer, leader " + ((AIPlayerData)p).pname_ + ", drain weight " + seat.drainWeight(s));
+        }
+        if (holdAt > 0) game.holdAt(holdAt, 3);
+
+        Dictionary<string, int> held = new Dictionary<string, int>();
+        for (int t = 0; t < turns; t++) {
+            game.playTurn();
+            report(game, held);
+        }
+        game.save(save);
+        game.reload(save, factory, logDir, 1);
+        game.playTurn();
+        report(game, held);
+        string line = "AI orders held at turn ends:";
+        foreach (KeyValuePair<string, int> kv in held) line += " " + kv.Key + " " + kv.Value;
+        Console.WriteLine(line);
+        return 0;
+    }
+
+    /// <summary>
+    /// One line per AI seat of what its strategy review left: hate, interest, the armor and
+    /// infantry ratios, the projects and the orders by type.
+    /// </summary>
+    private static void report(Game game, Dictionary<string, int> held) {
+        for (int s = 0; s < game.seats_.Count; s++) {
+            EDIEPlayer p = game.seats_[s].ai_ as EDIEPlayer;
+            if (p == null) continue;
+            string line = "review: hate " + join(p.hate) + " interest " + join(p.ival) + " AR/IN " + p.uratio.valueOf("AR")
+                + "/" + p.uratio.valueOf("IN") + " dumb_out " + p.dumb_out + ", projects";
+            for (int i = 0; i < p.aproj_.projVec.Count; i++) line += " " + p.aproj_.projVec[i].type + ":" + p.aproj_.projVec[i].value;
+            Dictionary<string, int> orders = new Dictionary<string, int>();
+            List<AOrd> list = p.aord_.storage_.getListForWalk();
+            for (int i = 0; i < list.Count; i++) {
+                string k = list[i].otype_.desc_;
+                orders[k] = orders.ContainsKey(k) ? orders[k] + 1 : 1;
+                held[k] = held.ContainsKey(k) ? held[k] + 1 : 1;
+            }
+            line += ", orders";
+            foreach (KeyValuePair<string, int> kv in orders) line += " " + kv.Key + " " + kv.Value;
+            game.seats_[s].say(line);
+        }
+    }
+
+    private static string join(int[] values) {
+        if (values == null) return "-";
+        string s = "";
+        for (int i = 0; i < values.Length; i++) s += (i > 0 ? "," : "") + values[i];
+        return s;
+    }
+}
