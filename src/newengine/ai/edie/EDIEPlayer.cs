@@ -380,6 +380,8 @@ namespace com.zennedex.empire.newengine.ai.edie {
         // output some information about ourselves
         private void outputStats()
         {
+            elogger_.info("EDIE:# " + position_ + " stats: agres " + agres + " bival " + bival + " dumb_out " + dumb_out +
+                " s_uratio " + s_uratio + " units " + units_.Count + " cities " + cities_.Count);
         }
 
         /// <summary>
