@@ -77,6 +77,7 @@ namespace com.zennedex.empire.newengine {
                         city.efficiency_ = EncodeUtil.parseInt(c[5]);
                         city.specialty_ = c[6];
                         g.cities_.Add(city);
+                        g.terrain_[city.x_, city.y_] = 'C';
                         g.startProduction(city, c[4]);
                     } else if (c[0] == "unit") {
                         g.addUnit(EncodeUtil.parseInt(c[1]), c[2], EncodeUtil.parseInt(c[3]), EncodeUtil.parseInt(c[4]));
