@@ -1,0 +1,170 @@
+using System.Collections.Generic;
+using com.zennedex.empire.ai.common.cevent;
+using com.zennedex.empire.common.game.proc;
+using com.zennedex.empire.common.game.unit;
+using com.zennedex.empire.newengine;
+using com.zennedex.empire.newengine.ai.edie;
+using Xunit;
+
+/// <summary>
+/// The rules the jobs rest on.
+/// </summary>
+public class RuleTests {
+    private const string SEATS = "seat AI Blue\nseat AI Red\nseat HUMAN Green\n";
+
+    private static TestWorld world(string set, int drain, string seats, string lines) {
+        return new TestWorld("set " + set + "\nexploration on\ndrain " + drain + "\nseed 5\n" + seats + TestWorld.MAP + lines);
+    }
+
+    [Fact]
+    public void LeaderPool_handsOutNoNameTwiceUntilEmpty() {
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 2 2 CNUT 100 - Anvil\n");
+        HashSet<string> names = new HashSet<string>();
+        for (int i = 0; i < 47; i++) Assert.True(names.Add(w.create(0).pname_));
+        Assert.Contains(w.create(0).pname_, names);
+    }
+
+    [Fact]
+    public void Review_hateAndInterestWithTwoAndThreeSeats() {
+        TestWorld three = world("EEUNITS", 80, SEATS, "city 0 2 2 CNUT 100 - Anvil\ncity 1 9 2 CNUT 100 - Harrow\ncity 2 9 4 CNUT 100 - Keswick\n");
+        EDIEPlayer p = three.create(0);
+        three.game_.playTurn();
+        p.hate[1] = 5;
+        p.hate[2] = 5;
+        three.game_.playTurn();
+        Assert.Equal(-5, p.hate[1]);
+        Assert.Equal(4, p.hate[2]);
+        Assert.Equal(System.Math.Max(2, p.bival - 5), p.ival[1]);
+        Assert.Equal(p.bival + 4, p.ival[2]);
+        Assert.Equal(EDIEPlayer.NO_HATE, p.hate[0]);
+
+        TestWorld two = world("EEUNITS", 80, "seat AI Blue\nseat HUMAN Green\n", "city 0 2 2 CNUT 100 - Anvil\ncity 1 9 2 CNUT 100 - Keswick\n");
+        EDIEPlayer q = two.create(0);
+        two.game_.playTurn();
+        q.hate[1] = 5;
+        two.game_.playTurn();
+        Assert.Equal(0, q.hate[1]);
+        Assert.Equal(q.bival, q.ival[1]);
+    }
+
+    [Fact]
+    public void Production_forcesArmyAircraftAndTransport() {
+        TestWorld army = world("EBUNITS", 80, SEATS, "city 0 2 2 CNUT 100 - Anvil\n");
+        Assert.Equal("IN", setAprod(army, 2, 2));
+        TestWorld aircraft = world("EEUNITS", 80, SEATS, "city 0 2 2 CNUT 100 FI Anvil\n");
+        Assert.Equal("FI", setAprod(aircraft, 2, 2));
+        TestWorld transport = world("EBUNITS", 80, SEATS, "city 0 1 1 CNUT 100 - Anvil\n");
+        Assert.Equal("TR", setAprod(transport, 1, 1));
+    }
+
+    private static string setAprod(TestWorld w, int x, int y) {
+        EDIEPlayer p = w.create(0);
+        CProducerUnit city = w.game_.cityAt(x, y);
+        p.prod_.set_aprod(city, p.cdat_.get(city.gid_));
+        return city.producing_;
+    }
+
+    [Fact]
+    public void UnitQueue_loadedTransportsFirstEmptyOnesLastBasesNever() {
+        TestWorld w = world("EEUNITS", 80, SEATS, "unit 0 TR 5 1\nunit 0 AB 2 2\nunit 0 TR 5 2\nunit 0 IN 5 2\nunit 0 FI 2 2\n");
+        EDIEPlayer p = w.create(0);
+        p.queueManager_.buildUnitQueue();
+        List<string> order = new List<string>();
+        foreach (CUnit u in p.queueManager_.unitDeque_) order.Add(u.utype_ + (u.hasLoad() ? "+" : ""));
+        Assert.Equal(new List<string> { "TR+", "IN", "FI", "TR" }, order);
+    }
+
+    [Fact]
+    public void Projects_protectValueBreakAndCostPastTheBreak() {
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 2 2 CNUT 100 - Anvil\n");
+        EDIEPlayer p = w.create(0);
+        CProducerUnit city = w.game_.cityAt(2, 2);
+        Threat t = p.cdat_.get(city.gid_).f.threat;
+        t.fl = 8;
+        t.el = 12;
+        t.es = 4;
+        p.aproj_.calc_proj(AProj.P_PROTECT, city.getLoc(), city);
+        AProj proj = p.aproj_.find_cproj(city.gid_);
+        Assert.Equal(100 - 4 + 12 + proj.rpad / 16, proj.value);
+        Assert.Equal(4, proj.n_break);
+        int plain = p.utmaps_.up_value[AProj.P_PROTECT].valueOf("AR");
+        proj.n_asgn = 4;
+        Assert.Equal(plain, p.aproj_.value_add_unit(proj, "AR"));
+        proj.n_asgn = 6;
+        Assert.Equal(plain * 4, p.aproj_.value_add_unit(proj, "AR"));
+    }
+
+    [Fact]
+    public void Projects_cityTakenKeepsOnlyItsProtectProject() {
+        TestWorld w = world("EEUNITS", 80, SEATS, "city -1 3 2 CNUT 100 - Fallow\nunit 0 IN 2 2\n");
+        EDIEPlayer p = w.create(0);
+        CProducerUnit fallow = w.game_.cityAt(3, 2);
+        for (int t = 0; t < 3; t++) w.game_.playTurn();
+        Assert.Equal(0, fallow.owner_);
+        foreach (AProj a in p.aproj_.projVec) {
+            if (a.tnum == fallow.gid_) Assert.Equal(AProj.P_PROTECT, a.type);
+        }
+    }
+
+    [Fact]
+    public void OrderStorage_keepsItsThreeViewsTogether() {
+        AOrdStorage s = new AOrdStorage();
+        AOrd a = s.locate_aorder(7);
+        Assert.Contains(a, s.getOrderList(AIOrderType.ARD_NONE));
+        AOrd explore = new AOrd(7);
+        explore.otype_ = AIOrderType.ARD_EXPLORE;
+        Assert.Same(a, s.setOrder(7, explore));
+        Assert.DoesNotContain(a, s.getOrderList(AIOrderType.ARD_NONE));
+        Assert.Contains(a, s.getOrderList(AIOrderType.ARD_EXPLORE));
+        AOrd copy = s.getExplorers()[0];
+        Assert.NotSame(a, copy);
+        Assert.Equal(7u, copy.gid_);
+        s.removeAOrd(a);
+        Assert.Null(s.getAOrdNoAdd(7));
+        Assert.Empty(s.getListForWalk());
+        Assert.Empty(s.getOrderList(AIOrderType.ARD_EXPLORE));
+    }
+
+    [Fact]
+    public void Hold_afterTheProductionReviewReviewsTheSameCitiesOnResume() {
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 2 2 IN 100 - Anvil\nunit 0 IN 2 2\n");
+        EDIEPlayer p = w.create(0);
+        w.game_.playTurn();
+        Seat seat = w.game_.seats_[0];
+        uint anvil = w.game_.cityAt(2, 2).gid_;
+        List<CProductionReportData> reports = new List<CProductionReportData>();
+        reports.Add(new CProductionReportData("PC", anvil));
+        seat.events_.Add(new CStartTurn(reports));
+        seat.beginTurn(3);
+        p.playTurn(2);
+        Assert.True(seat.held_);
+        Assert.Equal(1500u, seat.progress_);
+        Assert.Equal(new List<uint> { anvil }, p.prodReview_);
+        seat.beginTurn(0);
+        p.playTurn(2);
+        Assert.Empty(p.prodReview_);
+        Assert.Equal(9000u, seat.progress_);
+    }
+
+    [Fact]
+    public void OverProduction_disbandsAUnitOnceFiveCitiesAreHeld() {
+        // The enemy fighter threatens the cities, so the armies join a protect project; only
+        // orders with a project outlive the review and can be picked for disbanding.
+        TestWorld w = world("EEUNITS", 300, SEATS, "city 0 1 1 CNUT 100 - A\ncity 0 4 1 CNUT 100 - B\ncity 0 1 4 CNUT 100 - C\n"
+            + "city 0 4 4 CNUT 100 - D\ncity 0 2 2 CNUT 100 - E\ncity 1 9 2 CNUT 100 - H\n"
+            + "unit 0 IN 2 3\nunit 0 IN 3 3\nunit 0 TR 4 1\nunit 1 FI 9 2\n");
+        w.create(0);
+        w.game_.playTurn();
+        w.game_.playTurn();
+        Assert.Contains(" is disbanded at ", w.account());
+    }
+
+    [Fact]
+    public void Transport_waitingInACityLoadsTheArmiesThere() {
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 4 2 CNUT 100 - Anvil\nunit 0 IN 4 2\nunit 0 IN 4 2\nunit 0 TR 4 2\n");
+        w.create(0);
+        w.game_.playTurn();
+        Assert.Contains("Blue: TR#", w.account());
+        Assert.Contains(" loads 2 land units in Anvil", w.account());
+    }
+}
