@@ -27,19 +27,19 @@ public static class Program {
                 string a = args[i];
                 if (a == "--smack") smack = true;
                 else if (a == "--immune") immune = true;
-                else if (a == "--turns") turns = int.Parse(args[++i]);
-                else if (a == "--seed") seed = int.Parse(args[++i]);
-                else if (a == "--hold-at") holdAt = int.Parse(args[++i]);
-                else if (a == "--name") name = args[++i];
-                else if (a == "--names-file") namesFile = args[++i];
-                else if (a == "--save") save = args[++i];
-                else if (a == "--log") logDir = args[++i];
+                else if (a == "--turns") turns = number(args, ++i, a);
+                else if (a == "--seed") seed = number(args, ++i, a);
+                else if (a == "--hold-at") holdAt = number(args, ++i, a);
+                else if (a == "--name") name = value(args, ++i, a);
+                else if (a == "--names-file") namesFile = value(args, ++i, a);
+                else if (a == "--save") save = value(args, ++i, a);
+                else if (a == "--log") logDir = value(args, ++i, a);
                 else if (a.StartsWith("--")) throw new ArgumentException("unknown option " + a);
                 else scenario = a;
             }
             game = Game.load(scenario, Console.Out);
-        } catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException || ex is ArgumentException
-                                     || ex is IOException || ex is UnauthorizedAccessException) {
+        } catch (Exception ex) when (ex is ArgumentException || ex is IOException || ex is InvalidDataException
+                                     || ex is UnauthorizedAccessException) {
             Console.WriteLine("error: " + ex.Message);
             return 2;
         }
@@ -83,14 +83,24 @@ public static class Program {
 
     /// <summary>
     /// One line per AI seat of what its strategy review left: hate, interest, the armor and
-    /// infantry ratios, the projects and the orders by type.
+    /// infantry ratios with the sum of all ratios, the city data, the projects (type:value) and
+    /// the orders by type.
     /// </summary>
     private static void report(Game game, Dictionary<string, int> held) {
         for (int s = 0; s < game.seats_.Count; s++) {
             EDIEPlayer p = game.seats_[s].ai_ as EDIEPlayer;
             if (p == null) continue;
+            int load = 0;
+            int wait = 0;
+            int threatened = 0;
+            foreach (ACDat d in p.cdat_.cdat.Values) {
+                load += d.f.n_ar_load;
+                wait += d.f.n_tr_wait;
+                if (d.f.threat.el > 0) threatened++;
+            }
             string line = "review: hate " + join(p.hate) + " interest " + join(p.ival) + " AR/IN " + p.uratio.valueOf("AR")
-                + "/" + p.uratio.valueOf("IN") + " dumb_out " + p.dumb_out + ", projects";
+                + "/" + p.uratio.valueOf("IN") + " of " + p.s_uratio + " dumb_out " + p.dumb_out + ", cities threatened "
+                + threatened + ", load/wait " + load + "/" + wait + ", projects";
             for (int i = 0; i < p.aproj_.projVec.Count; i++) line += " " + p.aproj_.projVec[i].type + ":" + p.aproj_.projVec[i].value;
             Dictionary<string, int> orders = new Dictionary<string, int>();
             List<AOrd> list = p.aord_.storage_.getListForWalk();
@@ -103,6 +113,17 @@ public static class Program {
             foreach (KeyValuePair<string, int> kv in orders) line += " " + kv.Key + " " + kv.Value;
             game.seats_[s].say(line);
         }
+    }
+
+    private static string value(string[] args, int i, string option) {
+        if (i >= args.Length) throw new ArgumentException(option + " needs a value");
+        return args[i];
+    }
+
+    private static int number(string[] args, int i, string option) {
+        int n;
+        if (!int.TryParse(value(args, i, option), out n)) throw new ArgumentException(option + " takes a whole number, not " + args[i]);
+        return n;
     }
 
     private static string join(int[] values) {

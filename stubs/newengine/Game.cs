@@ -538,12 +538,27 @@ namespace com.zennedex.empire.newengine {
                 seats_[u.owner_].say(u + " bombs " + city + ", its production is set back " + t.bombEff_ + " turns");
                 return "CBT";
             }
+            string letter = terrain_[x, y].ToString();
             if (city != null) host = city;
-            else if (embark || !t.canMove(terrain_[x, y].ToString())) host = carrierAt(x, y, u);
-            if (host == null && !t.canMove(terrain_[x, y].ToString())) return "NP";
+            else if (embark || !t.canMove(letter)) host = carrierAt(x, y, u);
+            if (host == null && !t.canMove(letter)) return "NP";
             place(u, x, y, host);
             u.rmvs_--;
-            return null;
+            if (t.canMove(letter) || host != city) return null;
+            // Only its morph type may be here, as a submerged sub in port: it changes in place.
+            seats_[u.owner_].say(u + " changes into " + t.morph_ + " to enter " + (city == null ? letter : city.name_));
+            u.utype_ = t.morph_;
+            u.entry_ = typeOf(t.morph_);
+            u.name_ = u.utype_ + "#" + u.gid_;
+            u.dmg_ = Math.Min(u.dmg_, u.entry_.maxHits() - 1);
+            return "MOR";
+        }
+
+        /// <summary>
+        /// Whether the unit's type, or else its morph type, may stand on terrain.
+        /// </summary>
+        private bool canEnter(UnitType t, string terrain) {
+            return t.canMove(terrain) || (t.morph_ != null && typeOf(t.morph_).canMove(terrain));
         }
 
         /// <summary>
@@ -694,15 +709,15 @@ namespace com.zennedex.empire.newengine {
         }
 
         /// <summary>
-        /// Whether u may enter the square: its own terrain or an own city it can enter; as the
-        /// last square also a foreign city it captures or bombs, a foreign unit it bombards from
-        /// the sea, or an own carrier with room.
+        /// Whether u may enter the square: its own terrain or an own city it (or its morph type) can
+        /// enter; as the last square also a foreign city it captures or bombs, a foreign unit it
+        /// bombards from the sea, or an own carrier with room.
         /// </summary>
         private bool passable(CUnit u, int x, int y, bool dest) {
             UnitType t = (UnitType)u.entry_;
             CProducerUnit city = cityAt(x, y);
             if (city != null) {
-                if (city.owner_ == u.owner_) return t.canMove("C");
+                if (city.owner_ == u.owner_) return canEnter(t, "C");
                 return dest && (t.captures_ || t.cityCombat_ == "B");
             }
             bool enemy = defenderAt(x, y, u.owner_) != null;

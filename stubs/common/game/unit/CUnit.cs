@@ -9,9 +9,9 @@ namespace com.zennedex.empire.common.game.unit {
     public class CUnit {
         public readonly uint gid_;
         public int owner_;
-        public readonly string utype_;
+        public string utype_;
         public string name_;
-        public readonly UnitQueryI entry_;
+        public UnitQueryI entry_;
         /// <summary>
         /// Ids of the units this one carries.
         /// </summary>
