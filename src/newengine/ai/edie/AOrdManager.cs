@@ -2303,7 +2303,7 @@ namespace com.zennedex.empire.newengine.ai.edie
                         return true;
                     }
                     if (tLoc.areEqual(tord.tord.dual.f_loc)) return false;
-                    COrder order = new COrder("MI2", aord_ptr.tord.dual.f_loc);
+                    COrder order = new COrder("MI2", tord.tord.dual.f_loc);
                     order.useEmbark_ = true;
                     string mv = player_.setAndExecuteUnitOrder(aiunit.gid_, order);
                     return examineMovementResults(mv, aiunit.gid_) == GO_4_IT;
