@@ -167,4 +167,34 @@ public class RuleTests {
         Assert.Contains("Blue: TR#", w.account());
         Assert.Contains(" loads 2 land units in Anvil", w.account());
     }
+
+    [Fact]
+    public void CoastPickup_withoutExploringAnIdleArmyIsFetchedByATransport() {
+        // An inland city, so no port calls the army to load; near enough that it builds no base.
+        TestWorld w = new TestWorld("set EEUNITS\nexploration off\ndrain 80\nseed 5\n" + SEATS + "map 9 7\nrow SSSSSSSSS\n"
+            + "row SLLLLLSSS\nrow SLLLLLSSS\nrow SLLLLLSSS\nrow SLLLLLSSS\nrow SLLLLLSSS\nrow SSSSSSSSS\n"
+            + "city 0 3 3 CNUT 100 - Anvil\nunit 0 IN 1 5\nunit 0 TR 7 3\n");
+        EDIEPlayer p = w.create(0);
+        CUnit army = p.units_[0];
+        CUnit transport = p.units_[1];
+        w.game_.playTurn();
+        Assert.Same(AIOrderType.ARD_AR_COAST, p.aord_.readAOrd(army.gid_).otype_);
+        Assert.Same(AIOrderType.ARD_TR_COAST, p.aord_.readAOrd(transport.gid_).otype_);
+        for (int t = 0; t < 4 && army.host_ == 0; t++) w.game_.playTurn();
+        Assert.Equal(transport.gid_, army.host_);
+    }
+
+    [Fact]
+    public void MorphOnAMove_putsTheUnitOnHold() {
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 4 2 CNUT 100 - Anvil\nunit 0 SS 6 2\n");
+        EDIEPlayer p = w.create(0);
+        CUnit sub = p.units_[0];
+        AOrd toPort = new AOrd(sub.gid_);
+        toPort.otype_ = AIOrderType.ARD_MOVELOC;
+        toPort.tord.loc.set(w.game_.cityAt(4, 2).getLoc());
+        p.aord_.storage_.setOrder(sub.gid_, toPort);
+        p.aord_.do_aorder(sub);
+        Assert.Equal("SU", sub.utype_);
+        Assert.Equal("HM", sub.ord_.ordType_);
+    }
 }
