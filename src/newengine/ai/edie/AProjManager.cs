@@ -492,7 +492,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 			case AProj.P_KILLUNI:
 			case AProj.P_PROTUNI:
 				if (proj_ptr.type == AProj.P_PROTUNI) {
-					CUnit tp = player_.getSpot (proj_ptr.tnum);
+					CUnit tp = player_.getUnit (proj_ptr.tnum);
 					if (tp == null)
 						return 0;
 					// A land unit cannot protect a sea unit or the reverse; breaking here leaves
