@@ -197,4 +197,16 @@ public class RuleTests {
         Assert.Equal("SU", sub.utype_);
         Assert.Equal("HM", sub.ord_.ordType_);
     }
+
+    [Fact]
+    public void Projects_aShipJoinsTheProtectionOfAThreatenedTransport() {
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 1 1 CNUT 100 - Anvil\nunit 0 TR 6 3\nunit 0 DE 5 1\nunit 1 DE 9 0\n");
+        EDIEPlayer p = w.create(0);
+        CUnit transport = p.units_[0];
+        CUnit escort = p.units_[1];
+        w.game_.playTurn();
+        AProj guard = p.aproj_.find_uproj(transport.gid_);
+        Assert.NotNull(guard);
+        Assert.Equal(guard.pidx, p.aord_.readAOrd(escort.gid_).pidx);
+    }
 }
