@@ -38,8 +38,7 @@ public static class Program {
                 else scenario = a;
             }
             game = Game.load(scenario, Console.Out);
-        } catch (Exception ex) when (ex is ArgumentException || ex is IOException || ex is InvalidDataException
-                                     || ex is UnauthorizedAccessException) {
+        } catch (Exception ex) {
             Console.WriteLine("error: " + ex.Message);
             return 2;
         }

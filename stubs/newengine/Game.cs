@@ -82,7 +82,7 @@ namespace com.zennedex.empire.newengine {
                     } else if (c[0] == "unit") {
                         g.addUnit(EncodeUtil.parseInt(c[1]), c[2], EncodeUtil.parseInt(c[3]), EncodeUtil.parseInt(c[4]));
                     } else throw new InvalidDataException("unknown entry " + c[0]);
-                } catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException || ex is InvalidDataException || ex is NullReferenceException) {
+                } catch (Exception ex) {
                     throw new InvalidDataException(file + " line " + (n + 1) + ": " + ex.Message);
                 }
             }
