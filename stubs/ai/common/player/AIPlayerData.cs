@@ -80,10 +80,10 @@ namespace com.zennedex.empire.ai.common.player {
 
         /// <summary>
         /// The game's call for this player's turn; called again for the same turn after a hold.
+        /// The lists are brought up to date after the events the turn polls first.
         /// </summary>
         public void playTurn(int turn) {
             curturn_ = turn;
-            refresh();
             try {
                 runTurn();
             } finally {
@@ -113,7 +113,9 @@ namespace com.zennedex.empire.ai.common.player {
         }
 
         /// <summary>
-        /// Hands every queued event to processEvent; true when the game wants the turn held.
+        /// Hands every queued event to processEvent; true when the game wants the turn held. The
+        /// lists change only after the last event, so a dead object whose event is still to come
+        /// can be found meanwhile.
         /// </summary>
         protected bool pollAllEvents() {
             List<CGameEvent> events = aiEvent_.takeEvents(position_);
