@@ -372,7 +372,7 @@ namespace com.zennedex.empire.newengine {
         public List<CUnit> unitsInRange(CLoc loc, int r) {
             List<CUnit> list = new List<CUnit>();
             for (int i = 0; i < units_.Count; i++) {
-                if (Math.Max(Math.Abs(units_[i].x_ - loc.x), Math.Abs(units_[i].y_ - loc.y)) <= r) list.Add(units_[i]);
+                if (range(units_[i].x_, units_[i].y_, loc.x, loc.y) <= r) list.Add(units_[i]);
             }
             return list;
         }
@@ -465,7 +465,7 @@ namespace com.zennedex.empire.newengine {
             if (u.x_ == tx && u.y_ == ty) return "ED";
             List<int> path = findPath(u, tx, ty, TO_SQUARE);
             if (path != null) return follow(u, path, embark);
-            if (Math.Max(Math.Abs(u.x_ - tx), Math.Abs(u.y_ - ty)) <= 1) return "NP";
+            if (range(u.x_, u.y_, tx, ty) <= 1) return "NP";
             path = findPath(u, tx, ty, NEXT_TO_SQUARE);
             if (path == null) return "NP";
             string r = follow(u, path, false);
@@ -491,8 +491,7 @@ namespace com.zennedex.empire.newengine {
             if (t.range_ > 0 && u.host_ == 0) {
                 CUnit home = nearestHome(u);
                 int end = path == null ? -1 : path[path.Count - 1];
-                if (home != null && (end < 0 || path.Count + Math.Max(Math.Abs(end % width_ - home.x_),
-                        Math.Abs(end / width_ - home.y_)) > u.rmvr_ * t.moves_ + u.rmvs_))
+                if (home != null && (end < 0 || path.Count + range(end % width_, end / width_, home.x_, home.y_) > u.rmvr_ * t.moves_ + u.rmvs_))
                     return moveTo(u, home.x_, home.y_, true);
             }
             if (path == null) return "NP";
@@ -675,7 +674,7 @@ namespace com.zennedex.empire.newengine {
                 int cx = cur % width_;
                 int cy = cur / width_;
                 if (cur != start && goal == TO_UNSEEN && nextToUnseen(seats_[u.owner_].seen_, cx, cy)) return pathTo(prev, start, cur);
-                if (cur != start && goal == NEXT_TO_SQUARE && Math.Max(Math.Abs(cx - tx), Math.Abs(cy - ty)) <= 1) return pathTo(prev, start, cur);
+                if (cur != start && goal == NEXT_TO_SQUARE && range(cx, cy, tx, ty) <= 1) return pathTo(prev, start, cur);
                 for (int dir = 0; dir < 8; dir++) {
                     int nx = cx + CMap.DX[dir];
                     int ny = cy + CMap.DY[dir];
@@ -879,7 +878,11 @@ namespace com.zennedex.empire.newengine {
         }
 
         private static int range(CUnit a, CUnit b) {
-            return Math.Max(Math.Abs(a.x_ - b.x_), Math.Abs(a.y_ - b.y_));
+            return range(a.x_, a.y_, b.x_, b.y_);
+        }
+
+        private static int range(int x1, int y1, int x2, int y2) {
+            return Math.Max(Math.Abs(x1 - x2), Math.Abs(y1 - y2));
         }
 
         private string owner(CUnit u) {
