@@ -33,6 +33,8 @@ namespace com.zennedex.empire.newengine {
         public readonly TextWriter out_;
         private uint nextGid_ = 1;
         private CMTRandom random_;
+        // The whole map, every square seen, for the game's own use.
+        private CMap map_;
         private int[,] landId_;
         private int[,] seaId_;
         private int holdTurn_ = 0;
@@ -67,6 +69,7 @@ namespace com.zennedex.empire.newengine {
                         g.width_ = EncodeUtil.parseInt(c[1]);
                         g.height_ = EncodeUtil.parseInt(c[2]);
                         g.terrain_ = new char[g.width_, g.height_];
+                        g.map_ = new CMap(g.terrain_, null);
                     } else if (c[0] == "row") {
                         if (c[1].Length != g.width_) throw new InvalidDataException("row is not " + g.width_ + " wide");
                         for (int x = 0; x < g.width_; x++) g.terrain_[x, row] = c[1][x];
@@ -232,7 +235,7 @@ namespace com.zennedex.empire.newengine {
             if (utype == "CNUT") return 1;
             UnitType t = typeOf(utype);
             if (t == null || t.cost_ <= 0 || t.isCity() || city.efficiency_ <= 0) return -1;
-            if (t.domain_ == "S" && !coastal(city.x_, city.y_)) return -1;
+            if (t.domain_ == "S" && !map_.next2Sea(city.getLoc())) return -1;
             int turns = (t.cost_ * 100 + city.efficiency_ - 1) / city.efficiency_;
             return initial ? turns + 1 : turns;
         }
@@ -278,7 +281,7 @@ namespace com.zennedex.empire.newengine {
 
         public int mvCost(int pos, CLoc loc, uint gid) {
             CUnit u = ownUnit(pos, gid);
-            if (u == null || !onMap(loc.x, loc.y)) return -1;
+            if (u == null || !map_.onMap(loc.x, loc.y)) return -1;
             return passable(u, loc.x, loc.y, true) ? 1 : int.MaxValue;
         }
 
@@ -292,7 +295,7 @@ namespace com.zennedex.empire.newengine {
                     if (order.dir_ == 8) return "ED";
                     int x = u.x_ + CMap.DX[order.dir_];
                     int y = u.y_ + CMap.DY[order.dir_];
-                    if (!onMap(x, y) || !passable(u, x, y, true)) return "NP";
+                    if (!map_.onMap(x, y) || !passable(u, x, y, true)) return "NP";
                     return moveTo(u, x, y, false);
                 case "EX":
                     return explore(u);
@@ -678,7 +681,7 @@ namespace com.zennedex.empire.newengine {
                 for (int dir = 0; dir < 8; dir++) {
                     int nx = cx + CMap.DX[dir];
                     int ny = cy + CMap.DY[dir];
-                    if (!onMap(nx, ny)) continue;
+                    if (!map_.onMap(nx, ny)) continue;
                     int n = nx + ny * width_;
                     if (prev[n] >= 0) continue;
                     bool dest = goal == TO_SQUARE && nx == tx && ny == ty;
@@ -702,7 +705,7 @@ namespace com.zennedex.empire.newengine {
             for (int dir = 0; dir < 8; dir++) {
                 int nx = x + CMap.DX[dir];
                 int ny = y + CMap.DY[dir];
-                if (onMap(nx, ny) && !seen[nx, ny]) return true;
+                if (map_.onMap(nx, ny) && !seen[nx, ny]) return true;
             }
             return false;
         }
@@ -765,19 +768,6 @@ namespace com.zennedex.empire.newengine {
 
         // ---- the map ----
 
-        public bool onMap(int x, int y) {
-            return x >= 0 && y >= 0 && x < width_ && y < height_;
-        }
-
-        private bool coastal(int x, int y) {
-            for (int dir = 0; dir < 8; dir++) {
-                int nx = x + CMap.DX[dir];
-                int ny = y + CMap.DY[dir];
-                if (onMap(nx, ny) && water(terrain_[nx, ny])) return true;
-            }
-            return false;
-        }
-
         private static bool water(char t) {
             return t == 'S' || t == 'A';
         }
@@ -799,7 +789,7 @@ namespace com.zennedex.empire.newengine {
             for (int dir = 0; dir < 9; dir++) {
                 int nx = x + CMap.DX[dir];
                 int ny = y + CMap.DY[dir];
-                if (onMap(nx, ny)) seen[nx, ny] = true;
+                if (map_.onMap(nx, ny)) seen[nx, ny] = true;
             }
         }
 
@@ -833,7 +823,7 @@ namespace com.zennedex.empire.newengine {
                 for (int dir = 0; dir < 8; dir++) {
                     int nx = cur % width_ + CMap.DX[dir];
                     int ny = cur / width_ + CMap.DY[dir];
-                    if (!onMap(nx, ny) || ids[nx, ny] >= 0 || water(terrain_[nx, ny]) != sea) continue;
+                    if (!map_.onMap(nx, ny) || ids[nx, ny] >= 0 || water(terrain_[nx, ny]) != sea) continue;
                     ids[nx, ny] = id;
                     queue.Enqueue(nx + ny * width_);
                 }
@@ -847,7 +837,7 @@ namespace com.zennedex.empire.newengine {
                 for (int dir = 0; dir < 8; dir++) {
                     int nx = x + CMap.DX[dir];
                     int ny = y + CMap.DY[dir];
-                    if (onMap(nx, ny) && ids[nx, ny] >= 0) list.Add(ids[nx, ny]);
+                    if (map_.onMap(nx, ny) && ids[nx, ny] >= 0) list.Add(ids[nx, ny]);
                 }
             }
             return list;
