@@ -292,7 +292,7 @@ namespace com.zennedex.empire.newengine {
                 case "MI2":
                     return moveTo(u, order.loc_.x, order.loc_.y, order.useEmbark_);
                 case "MD":
-                    if (order.dir_ == 8) return "ED";
+                    if (order.dir_ == 8) return moveTo(u, u.x_, u.y_, false);
                     int x = u.x_ + CMap.DX[order.dir_];
                     int y = u.y_ + CMap.DY[order.dir_];
                     if (!map_.onMap(x, y) || !passable(u, x, y, true)) return "NP";
@@ -462,10 +462,14 @@ namespace com.zennedex.empire.newengine {
 
         /// <summary>
         /// Along the shortest path to (tx, ty); to a square the unit may not enter, as far as the
-        /// nearest square next to it ("EN" on arrival).
+        /// nearest square next to it ("EN" on arrival). Ordered to its own square, the unit stays
+        /// put for the rest of the turn.
         /// </summary>
         private string moveTo(CUnit u, int tx, int ty, bool embark) {
-            if (u.x_ == tx && u.y_ == ty) return "ED";
+            if (u.x_ == tx && u.y_ == ty) {
+                u.rmvs_ = 0;
+                return "ED";
+            }
             List<int> path = findPath(u, tx, ty, TO_SQUARE);
             if (path != null) return follow(u, path, embark);
             if (range(u.x_, u.y_, tx, ty) <= 1) return "NP";
