@@ -37,12 +37,11 @@ public static class Program {
                 else if (a.StartsWith("--")) throw new ArgumentException("unknown option " + a);
                 else scenario = a;
             }
-            game = Game.load(scenario, Console.Out);
+            game = Game.load(scenario, Console.Out, seed);
         } catch (Exception ex) {
             Console.WriteLine("error: " + ex.Message);
             return 2;
         }
-        if (seed >= 0) game.seed_ = seed;
         Directory.CreateDirectory(logDir);
 
         EDIEAI factory = new EDIEAI();

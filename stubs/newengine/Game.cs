@@ -46,9 +46,10 @@ namespace com.zennedex.empire.newengine {
 
         /// <summary>
         /// Reads a scenario: lines of "set", "table", "exploration", "drain", "seed", "seat",
-        /// "map" with its "row" lines, "city" and "unit" (see stubs/newengine/scenario.txt).
+        /// "map" with its "row" lines, "city" and "unit" (see stubs/newengine/scenario.txt). A seed of
+        /// 0 or more replaces the scenario's.
         /// </summary>
-        public static Game load(string file, TextWriter output) {
+        public static Game load(string file, TextWriter output, int seed = -1) {
             Game g = new Game(output);
             string dir = Path.GetDirectoryName(Path.GetFullPath(file));
             string[] lines = File.ReadAllLines(file);
@@ -91,6 +92,7 @@ namespace com.zennedex.empire.newengine {
             }
             if (g.terrain_ == null || row != g.height_) throw new InvalidDataException(file + ": the map needs " + g.height_ + " rows");
             for (int i = 0; i < seats.Count; i++) g.addSeat(seats[i].StartsWith("HUMAN "), seats[i].Substring(seats[i].IndexOf(' ') + 1));
+            if (seed >= 0) g.seed_ = seed;
             g.random_ = new CMTRandom(g.seed_);
             g.findMasses();
             for (int i = 0; i < g.seats_.Count; i++) g.markSeen(g.seats_[i]);
