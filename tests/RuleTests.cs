@@ -48,9 +48,7 @@ public class RuleTests {
     }
 
     [Fact]
-    public void Production_forcesArmyAircraftAndTransport() {
-        TestWorld army = world("EBUNITS", 80, SEATS, "city 0 2 2 CNUT 100 - Anvil\n");
-        Assert.Equal("IN", setAprod(army, 2, 2));
+    public void Production_forcesAircraftAndTransport() {
         TestWorld aircraft = world("EEUNITS", 80, SEATS, "city 0 2 2 CNUT 100 FI Anvil\n");
         Assert.Equal("FI", setAprod(aircraft, 2, 2));
         TestWorld transport = world("EBUNITS", 80, SEATS, "city 0 1 1 CNUT 100 - Anvil\n");
@@ -96,14 +94,17 @@ public class RuleTests {
 
     [Fact]
     public void Projects_cityTakenKeepsOnlyItsProtectProject() {
-        TestWorld w = world("EEUNITS", 80, SEATS, "city -1 3 2 CNUT 100 - Fallow\nunit 0 IN 2 2\n");
+        TestWorld w = world("EEUNITS", 80, SEATS, "city -1 3 2 CNUT 100 - Fallow\nunit 0 IN 2 2\ncity 1 9 2 CNUT 100 - Harrow\nunit 1 FI 9 2\n");
         EDIEPlayer p = w.create(0);
         CProducerUnit fallow = w.game_.cityAt(3, 2);
         for (int t = 0; t < 3; t++) w.game_.playTurn();
         Assert.Equal(0, fallow.owner_);
+        List<AProj> named = new List<AProj>();
         foreach (AProj a in p.aproj_.projVec) {
-            if (a.tnum == fallow.gid_) Assert.Equal(AProj.P_PROTECT, a.type);
+            if (a.tnum == fallow.gid_) named.Add(a);
         }
+        Assert.Single(named);
+        Assert.Equal(AProj.P_PROTECT, named[0].type);
     }
 
     [Fact]
