@@ -55,7 +55,7 @@ public class JobTests {
         Assert.Equal(4, p.hate.Length);
         Assert.Equal(5 + (p.agres + 5) / 10, p.bival);
         for (int i = 0; i < 3; i++) {
-            Assert.Equal(EDIEPlayer.NO_HATE, p.hate[i]);
+            Assert.Equal(0, p.hate[i]);
             Assert.Equal(p.bival, p.ival[i]);
         }
         Assert.Equal(10, p.ival[3]);

@@ -29,19 +29,13 @@ public class RuleTests {
         TestWorld three = world("EEUNITS", 80, SEATS, "city 0 2 2 CNUT 100 - Anvil\ncity 1 9 2 CNUT 100 - Harrow\ncity 2 9 4 CNUT 100 - Keswick\n");
         EDIEPlayer p = three.create(0);
         three.game_.playTurn();
-        p.hate[1] = 5;
-        p.hate[2] = 5;
-        three.game_.playTurn();
-        Assert.Equal(-5, p.hate[1]);
-        Assert.Equal(4, p.hate[2]);
-        Assert.Equal(System.Math.Max(2, p.bival - 5), p.ival[1]);
-        Assert.Equal(p.bival + 4, p.ival[2]);
-        Assert.Equal(EDIEPlayer.NO_HATE, p.hate[0]);
+        Assert.Equal(EDIEPlayer.MIN_HATE, p.hate[1]);
+        Assert.Equal(System.Math.Max(2, p.bival - 10), p.ival[1]);
+        Assert.Equal(0, p.hate[2]);
+        Assert.Equal(p.bival, p.ival[2]);
 
         TestWorld two = world("EEUNITS", 80, "seat AI Blue\nseat HUMAN Green\n", "city 0 2 2 CNUT 100 - Anvil\ncity 1 9 2 CNUT 100 - Keswick\n");
         EDIEPlayer q = two.create(0);
-        two.game_.playTurn();
-        q.hate[1] = 5;
         two.game_.playTurn();
         Assert.Equal(0, q.hate[1]);
         Assert.Equal(q.bival, q.ival[1]);

@@ -427,9 +427,9 @@ namespace com.zennedex.empire.newengine.ai.edie {
                     int i;
                     for (i = 0; i < numPlayers_ + 1; i++)
                     {
-                        // Every player starts at NO_HATE, and proc_astrat skips entries still at
-                        // NO_HATE.
-                        hate[i] = NO_HATE;
+                        // Every player starts at 0, so the review's hate rule runs from the first
+                        // review; NO_HATE is left for dead players.
+                        hate[i] = 0;
                         ival[i] = bival;
                     }
 
