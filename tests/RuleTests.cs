@@ -102,6 +102,26 @@ public class RuleTests {
     }
 
     [Fact]
+    public void Projects_aUnitChangingProjectStoresAndFollowsTheNewOne() {
+        // The enemy fighter threatens Anvil, so it has a protect project; Fallow a capture one.
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 3 3 CNUT 100 - Anvil\ncity -1 4 4 CNUT 100 - Fallow\n"
+            + "city 1 9 2 CNUT 100 - Harrow\nunit 1 FI 9 2\nunit 0 IN 1 1\n");
+        EDIEPlayer p = w.create(0);
+        w.game_.playTurn();
+        CUnit army = p.units_[0];
+        AProj held = p.aproj_.getProj(p.aord_.readAOrd(army.gid_).pidx);
+        AProj other = p.aproj_.projVec[0] == held ? p.aproj_.projVec[1] : p.aproj_.projVec[0];
+        int otherAssigned = other.n_asgn;
+        held.value = -1000;
+        p.aord_.do_aorder(army);
+        AOrd stored = p.aord_.readAOrd(army.gid_);
+        Assert.Equal(other.pidx, stored.pidx);
+        Assert.NotSame(AIOrderType.ARD_NONE, stored.otype_);
+        Assert.Equal(0, held.n_asgn);
+        Assert.Equal(otherAssigned + 1, other.n_asgn);
+    }
+
+    [Fact]
     public void OrderStorage_keepsItsThreeViewsTogether() {
         AOrdStorage s = new AOrdStorage();
         AOrd a = s.locate_aorder(7);

@@ -1877,6 +1877,8 @@ namespace com.zennedex.empire.newengine.ai.edie
             if (!(last_unit_calced == aiunit.gid_ && last_loc_calced != null) || !last_loc_calced.areEqual(aiLoc))
             {
                 player_.aproj_.check_uproj(aiunit, aord_ptr);
+                // A project change clears the stored order, so the decision below reads it anew.
+                aord_ptr = storage_.locate_aorder(aiunit.gid_).copy();
 
                 resetOrderOk();
                 // Load and coast orders need at least one TR.

@@ -535,6 +535,8 @@ namespace com.zennedex.empire.newengine.ai.edie
 
 
 			aord_ptr.pidx = pidx;
+			// aord_ptr may be a copy, so the stored order takes the new project too.
+			this.aord_.readAOrd (aiunit.gid_).pidx = pidx;
 			if (pidx != -1) {
 				AProj aptr = getProj (aord_ptr.pidx);
 				aptr.n_asgn += 1;
