@@ -200,6 +200,15 @@ public class RuleTests {
     }
 
     [Fact]
+    public void Bomber_attacksACityHeldByOneBattleship() {
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 3 3 CNUT 100 - Anvil\ncity 2 4 4 BB 100 - Keswick\nunit 0 BO 3 3\nunit 2 BB 4 4\n");
+        EDIEPlayer p = w.create(0);
+        CUnit bomber = p.units_[0];
+        for (int t = 0; t < 4; t++) w.game_.playTurn();
+        Assert.Contains("Blue: fight: " + bomber + " attacks Green BB#", w.account());
+    }
+
+    [Fact]
     public void MorphOnAMove_putsTheUnitOnHold() {
         TestWorld w = world("EEUNITS", 80, SEATS, "city 0 4 2 CNUT 100 - Anvil\nunit 0 SS 6 2\n");
         EDIEPlayer p = w.create(0);

@@ -1170,12 +1170,11 @@ namespace com.zennedex.empire.newengine.ai.edie
 
             // ADD ENEMY DEFENSE
             KeyValuePair<int, int> ev = player_.getEnemyValueInCity(sc.getLoc());
-            // The enemy value in the city adds to av but also divides it, as av / (1 + value). For
-            // example, a BO with av 150 against value 100 gives 250/101 = 2, times 50 = 100, and
-            // then 100*100/(100+600) = 14. Integer division makes any av below 1 + value count as
-            // 0.
+            // The enemy value in the city adds to av, which is then divided by one plus the number
+            // of units there. For example, a BO with av 150 against two units worth 100 gives
+            // 250/3 = 83, times 50 = 4150, and then 4150*100/(4150+600) = 87.
             av += ev.Value;
-            int dvorg = 1 + ev.Value;
+            int dvorg = 1 + ev.Key;
 
             if (att_type == "BO")
             {
