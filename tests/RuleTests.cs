@@ -184,17 +184,18 @@ public class RuleTests {
     }
 
     [Fact]
-    public void CoastPickup_withoutExploringAnIdleArmyIsFetchedByATransport() {
+    public void CoastPickup_withoutExploringAnIdleArmyIsFetchedByOneTransport() {
         // An inland city, so no port calls the army to load; near enough that it builds no base.
         TestWorld w = new TestWorld("set EEUNITS\nexploration off\ndrain 80\nseed 5\n" + SEATS + "map 9 7\nrow SSSSSSSSS\n"
             + "row SLLLLLSSS\nrow SLLLLLSSS\nrow SLLLLLSSS\nrow SLLLLLSSS\nrow SLLLLLSSS\nrow SSSSSSSSS\n"
-            + "city 0 3 3 CNUT 100 - Anvil\nunit 0 IN 1 5\nunit 0 TR 7 3\n");
+            + "city 0 3 3 CNUT 100 - Anvil\nunit 0 IN 1 5\nunit 0 TR 7 3\nunit 0 TR 7 4\n");
         EDIEPlayer p = w.create(0);
         CUnit army = p.units_[0];
         CUnit transport = p.units_[1];
         w.game_.playTurn();
         Assert.Same(AIOrderType.ARD_AR_COAST, p.aord_.readAOrd(army.gid_).otype_);
         Assert.Same(AIOrderType.ARD_TR_COAST, p.aord_.readAOrd(transport.gid_).otype_);
+        Assert.NotSame(AIOrderType.ARD_TR_COAST, p.aord_.readAOrd(p.units_[2].gid_).otype_);
         for (int t = 0; t < 4 && army.host_ == 0; t++) w.game_.playTurn();
         Assert.Equal(transport.gid_, army.host_);
     }

@@ -668,12 +668,12 @@ namespace com.zennedex.empire.newengine.ai.edie
                         bool abort = false;
                         CUnit cunit = player_.getUnit(cord.gid_);
                         // A coastal unit is scored only if it fits the free room and no other
-                        // transport's TR_COAST order in this list already points at it.
+                        // transport's TR_COAST order already points at it.
                         if (cord.otype_ == AIOrderType.ARD_AR_COAST && unloaded >= cunit.entry_.portage())
                         {
                             abort = true;
                             vecWalks++;
-                            foreach (AOrd scord in cords)
+                            foreach (AOrd scord in storage_.getOrderList(AIOrderType.ARD_TR_COAST))
                             {
                                 vecTotals++;
                                 if (scord.otype_ == AIOrderType.ARD_TR_COAST && scord.gid_ != aiunit.gid_ && scord.tord.ugid_ == cord.gid_)
