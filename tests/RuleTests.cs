@@ -201,6 +201,22 @@ public class RuleTests {
     }
 
     [Fact]
+    public void Transport_nextToTheLandingSquareHandsItsCargoOver() {
+        // The air base next to Fallow makes it known; the landing square is on the coast near it.
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 2 2 CNUT 100 - Anvil\ncity -1 9 2 CNUT 100 - Fallow\nunit 0 AB 8 3\n"
+            + "unit 0 TR 5 2\nunit 0 IN 5 2\nunit 0 IN 5 2\n");
+        EDIEPlayer p = w.create(0);
+        CUnit transport = p.units_[1];
+        CUnit army = p.units_[2];
+        w.game_.playTurn();
+        AOrd invasion = p.aord_.readAOrd(transport.gid_);
+        Assert.Same(AIOrderType.ARD_TR_TGT, invasion.otype_);
+        Assert.Equal(1, p.mapUtil_.getLocRange(transport.getLoc(), invasion.tord.trt.iloc));
+        Assert.True(army.getLoc().areEqual(invasion.tord.trt.iloc));
+        Assert.DoesNotContain("MI2 NP", w.account());
+    }
+
+    [Fact]
     public void Bomber_attacksACityHeldByOneBattleship() {
         TestWorld w = world("EEUNITS", 80, SEATS, "city 0 3 3 CNUT 100 - Anvil\ncity 2 4 4 BB 100 - Keswick\nunit 0 BO 3 3\nunit 2 BB 4 4\n");
         EDIEPlayer p = w.create(0);

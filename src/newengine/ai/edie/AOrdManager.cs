@@ -2395,7 +2395,7 @@ namespace com.zennedex.empire.newengine.ai.edie
                     }
                     CLoc tLoc = aord_ptr.tord.trt.iloc;
                     CLoc uLoc = aiunit.getLoc();
-                    if (!uLoc.areEqual(tLoc))
+                    if (player_.mapUtil_.getLocRange(tLoc, uLoc) > 1)
                     {
                         COrder order = new COrder("MI2", tLoc);
                         order.useEmbark_ = true;
