@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using com.zennedex.empire.ai.common.cevent;
+using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.common.game.proc;
 using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.newengine;
@@ -223,6 +224,15 @@ public class RuleTests {
         CUnit bomber = p.units_[0];
         for (int t = 0; t < 4; t++) w.game_.playTurn();
         Assert.Contains("Blue: fight: " + bomber + " attacks Green BB#", w.account());
+    }
+
+    [Fact]
+    public void Tactical_aShipMovesAwayFromTheBattleshipNorthOfIt() {
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 2 2 CNUT 100 - Anvil\nunit 0 DE 5 2\nunit 2 BB 5 1\n");
+        EDIEPlayer p = w.create(0);
+        CUnit destroyer = p.units_[0];
+        w.game_.playTurn();
+        Assert.True(destroyer.getLoc().areEqual(new CLoc(5, 3)));
     }
 
     [Fact]

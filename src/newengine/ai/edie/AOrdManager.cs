@@ -2562,7 +2562,9 @@ namespace com.zennedex.empire.newengine.ai.edie
                     if (mv != int.MaxValue && mv >= 0 && mv <= aiunit.rmvs_)
                     {
                         myTloc[j] = tloc;
-                        myV[j] = eval_mloc(aiunit, aord_ptr, tloc, foo_f);
+                        // Added to what the slot already holds, so a raise from the square
+                        // opposite is kept.
+                        myV[j] += eval_mloc(aiunit, aord_ptr, tloc, foo_f);
                         if (myV[j] < 0)
                         {
                             // A negative square raises the square at CMapUtil.rdir_tab[j] by a
