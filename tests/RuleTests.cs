@@ -236,6 +236,22 @@ public class RuleTests {
     }
 
     [Fact]
+    public void Tactical_aFighterLowOnFuelTurnsTowardsHome() {
+        // Eight squares from Anvil with a turn of fuel and a move left, ordered further away.
+        TestWorld w = world("EEUNITS", 80, SEATS, "city 0 10 2 CNUT 100 - Anvil\nunit 0 FI 2 2\n");
+        EDIEPlayer p = w.create(0);
+        CUnit fighter = p.units_[0];
+        AOrd away = new AOrd(fighter.gid_);
+        away.otype_ = AIOrderType.ARD_MOVELOC;
+        away.tord.loc.set(new CLoc(0, 2));
+        p.aord_.storage_.setOrder(fighter.gid_, away);
+        fighter.rmvr_ = 1;
+        fighter.rmvs_ = 1;
+        p.aord_.do_aorder(fighter);
+        Assert.Equal(3, fighter.getLoc().x);
+    }
+
+    [Fact]
     public void MorphOnAMove_putsTheUnitOnHold() {
         TestWorld w = world("EEUNITS", 80, SEATS, "city 0 4 2 CNUT 100 - Anvil\nunit 0 SS 6 2\n");
         EDIEPlayer p = w.create(0);

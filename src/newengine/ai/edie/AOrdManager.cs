@@ -2579,7 +2579,7 @@ namespace com.zennedex.empire.newengine.ai.edie
                         if (dt_flag)
                         {
                             CUnit tHome = get_home_loc(aiunit, tloc, true);
-                            int usedr = player_.mapUtil_.getLocRange(aiunit.getLoc(), tHome.getLoc());
+                            int usedr = player_.mapUtil_.getLocRange(tloc, tHome.getLoc());
                             if (tHome.entry_.mvs() != 0) usedr += 2 * aiunit.rmvr_;
 
                             // With low fuel, a square from which home is not strictly within full
