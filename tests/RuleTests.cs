@@ -241,10 +241,7 @@ public class RuleTests {
         TestWorld w = world("EEUNITS", 80, SEATS, "city 0 10 2 CNUT 100 - Anvil\nunit 0 FI 2 2\n");
         EDIEPlayer p = w.create(0);
         CUnit fighter = p.units_[0];
-        AOrd away = new AOrd(fighter.gid_);
-        away.otype_ = AIOrderType.ARD_MOVELOC;
-        away.tord.loc.set(new CLoc(0, 2));
-        p.aord_.storage_.setOrder(fighter.gid_, away);
+        orderMove(p, fighter, new CLoc(0, 2));
         fighter.rmvr_ = 1;
         fighter.rmvs_ = 1;
         p.aord_.do_aorder(fighter);
@@ -256,13 +253,17 @@ public class RuleTests {
         TestWorld w = world("EEUNITS", 80, SEATS, "city 0 4 2 CNUT 100 - Anvil\nunit 0 SS 6 2\n");
         EDIEPlayer p = w.create(0);
         CUnit sub = p.units_[0];
-        AOrd toPort = new AOrd(sub.gid_);
-        toPort.otype_ = AIOrderType.ARD_MOVELOC;
-        toPort.tord.loc.set(w.game_.cityAt(4, 2).getLoc());
-        p.aord_.storage_.setOrder(sub.gid_, toPort);
+        orderMove(p, sub, w.game_.cityAt(4, 2).getLoc());
         p.aord_.do_aorder(sub);
         Assert.Equal("SU", sub.utype_);
         Assert.Equal("HM", sub.ord_.ordType_);
+    }
+
+    private static void orderMove(EDIEPlayer p, CUnit unit, CLoc loc) {
+        AOrd move = new AOrd(unit.gid_);
+        move.otype_ = AIOrderType.ARD_MOVELOC;
+        move.tord.loc.set(loc);
+        p.aord_.storage_.setOrder(unit.gid_, move);
     }
 
     [Fact]
