@@ -46,8 +46,8 @@ namespace com.zennedex.empire.newengine {
 
         /// <summary>
         /// Reads a scenario: lines of "set", "table", "exploration", "drain", "seed", "seat",
-        /// "map" with its "row" lines, "city" and "unit" (see stubs/newengine/scenario.txt). A seed of
-        /// 0 or more replaces the scenario's.
+        /// "map" with its "row" lines, "city" and "unit" (see stubs/newengine/scenario.txt). A
+        /// seed of 0 or more replaces the scenario's.
         /// </summary>
         public static Game load(string file, TextWriter output, int seed = -1) {
             Game g = new Game(output);
