@@ -84,7 +84,8 @@ public class JobTests {
 
     [Fact]
     public void Job05_StrategyReview_ratiosThreatAndProjects() {
-        TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\ncity -1 3 3 CNUT 100 - Fallow\nunit 0 IN 2 2\nunit 1 IN 4 1\n");
+        TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\ncity -1 3 3 CNUT 100 - Fallow\nunit 0 IN 2 2\nunit 1 IN 4 1\n"
+            + "city 0 10 4 CNUT 100 - Harbour\nunit 2 BB 11 4\n");
         EDIEPlayer p = w.create(0);
         w.game_.playTurn();
         Assert.Equal(80, p.uratio.valueOf("AR"));
@@ -94,6 +95,8 @@ public class JobTests {
         Assert.Equal(sum, p.s_uratio);
         CProducerUnit anvil = w.game_.cityAt(2, 2);
         Assert.True(p.cdat_.get(anvil.gid_).f.threat.el > 0);
+        // A ship next to a city on land adds no land threat.
+        Assert.Equal(0, p.cdat_.get(w.game_.cityAt(10, 4).gid_).f.threat.el);
         Assert.Equal(AProj.P_PROTECT, p.aproj_.find_cproj(anvil.gid_).type);
         Assert.Equal(AProj.P_CAPTURE, p.aproj_.find_cproj(w.game_.cityAt(3, 3).gid_).type);
     }

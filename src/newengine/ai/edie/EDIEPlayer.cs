@@ -642,8 +642,10 @@ namespace com.zennedex.empire.newengine.ai.edie {
                         }
                     }
                 }
-                else if (seaOk && unit.entry_.lsaCode() == "S")
+                else if (unit.entry_.lsaCode() == "S")
                 {
+                    if (!seaOk)
+                        continue;
                     // Ships score their threat_val less 1 per 3 squares, never below 0. Types with
                     // no threat_val score 0.
                     theat = Math.Max(0, utmaps_.threat_val.ContainsKey(unit.utype_) ? utmaps_.threat_val.valueOf(unit.utype_) - (dist / 3) : 0);
