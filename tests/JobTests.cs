@@ -122,15 +122,20 @@ public class JobTests {
 
     [Fact]
     public void Job08_UnitDeath_deadUnitLeavesOrdersQueueAndTargets() {
-        TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\nunit 0 AC 5 2\nunit 0 FI 2 2\nunit 1 DE 6 4\n");
+        TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\nunit 0 AC 5 2\nunit 0 FI 2 2\nunit 0 FI 2 2\nunit 1 DE 6 4\n");
         EDIEPlayer p = w.create(0);
         w.game_.playTurn();
         CUnit carrier = p.units_[0];
         CUnit fighter = p.units_[1];
-        AOrd toCarrier = new AOrd(fighter.gid_);
-        toCarrier.otype_ = AIOrderType.ARD_MOVEUNI;
-        toCarrier.tord.ugid_ = carrier.gid_;
-        p.aord_.storage_.setOrder(fighter.gid_, toCarrier);
+        CUnit disbanded = p.units_[2];
+        foreach (CUnit f in new CUnit[] { fighter, disbanded }) {
+            AOrd toCarrier = new AOrd(f.gid_);
+            toCarrier.otype_ = AIOrderType.ARD_MOVEUNI;
+            toCarrier.tord.ugid_ = carrier.gid_;
+            p.aord_.storage_.setOrder(f.gid_, toCarrier);
+        }
+        // Its own DOE comes after the carrier's.
+        p.disbandUnit(disbanded.gid_);
         AOrd own = new AOrd(carrier.gid_);
         own.otype_ = AIOrderType.ARD_EXPLORE;
         p.aord_.storage_.setOrder(carrier.gid_, own);

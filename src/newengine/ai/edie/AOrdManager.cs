@@ -2838,7 +2838,8 @@ namespace com.zennedex.empire.newengine.ai.edie
                     (chk.tord.cgid_ == gid || chk.tord.ugid_ == gid || chk.tord.trt.tcgid_ == gid))
                 {
                     CUnit tptr = player_.getUnit(chk.gid_);
-                    clr_aorder_l(tptr);
+                    // A unit already gone loses its order with its own DOE.
+                    if (tptr != null) clr_aorder_l(tptr);
                 }
             }
         }
