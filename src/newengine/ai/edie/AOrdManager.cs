@@ -2757,7 +2757,7 @@ namespace com.zennedex.empire.newengine.ai.edie
                     if (aiunit.entry_.canCityCapture() && tland == "C" && !player_.map_.isWasteland(ttloc))
                     {
                         CProducerUnit brdcity = (CProducerUnit)player_.getHostAtLoc(ttloc, "L", 0);
-                        if (brdcity.owner_ != player_.position_) v += 10;
+                        if (brdcity != null && brdcity.owner_ != player_.position_) v += 10;
                     }
                 }
             }
