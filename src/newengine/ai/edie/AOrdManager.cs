@@ -2579,8 +2579,9 @@ namespace com.zennedex.empire.newengine.ai.edie
                         if (dt_flag)
                         {
                             CUnit tHome = get_home_loc(aiunit, tloc, true);
-                            int usedr = player_.mapUtil_.getLocRange(tloc, tHome.getLoc());
-                            if (tHome.entry_.mvs() != 0) usedr += 2 * aiunit.rmvr_;
+                            // No home from the square counts as home out of range.
+                            int usedr = (tHome == null) ? mx_range : player_.mapUtil_.getLocRange(tloc, tHome.getLoc());
+                            if (tHome != null && tHome.entry_.mvs() != 0) usedr += 2 * aiunit.rmvr_;
 
                             // With low fuel, a square from which home is not strictly within full
                             // range costs the unit's value.
