@@ -122,12 +122,19 @@ public class JobTests {
 
     [Fact]
     public void Job08_UnitDeath_deadUnitLeavesOrdersQueueAndTargets() {
-        TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\nunit 0 AC 5 2\nunit 0 FI 2 2\nunit 0 FI 2 2\nunit 1 DE 6 4\n");
+        TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\nunit 0 AC 5 2\nunit 0 FI 2 2\nunit 0 FI 2 2\nunit 0 FI 2 2\nunit 1 DE 6 4\n");
         EDIEPlayer p = w.create(0);
         w.game_.playTurn();
         CUnit carrier = p.units_[0];
         CUnit fighter = p.units_[1];
         CUnit disbanded = p.units_[2];
+        CUnit lost = p.units_[3];
+        AProj guard = p.aproj_.find_proj(carrier.gid_);
+        int assigned = guard.n_asgn;
+        Assert.Equal(guard.pidx, p.aord_.readAOrd(lost.gid_).pidx);
+        p.disbandUnit(lost.gid_);
+        p.processEvent(new CGameEvent("DOE", lost.gid_), p.realLog_);
+        Assert.Equal(assigned - 1, guard.n_asgn);
         foreach (CUnit f in new CUnit[] { fighter, disbanded }) {
             AOrd toCarrier = new AOrd(f.gid_);
             toCarrier.otype_ = AIOrderType.ARD_MOVEUNI;
@@ -140,7 +147,6 @@ public class JobTests {
         own.otype_ = AIOrderType.ARD_EXPLORE;
         p.aord_.storage_.setOrder(carrier.gid_, own);
         p.queueManager_.unitDeque_.Add(carrier);
-        Assert.NotNull(p.aproj_.find_proj(carrier.gid_));
         p.processEvent(new CGameEvent("DOE", carrier.gid_), p.realLog_);
         Assert.Null(p.aord_.storage_.getAOrdNoAdd(carrier.gid_));
         Assert.Same(AIOrderType.ARD_NONE, p.aord_.storage_.getAOrdNoAdd(fighter.gid_).otype_);

@@ -267,6 +267,8 @@ namespace com.zennedex.empire.newengine.ai.edie
             {
                 CUnit aiunit = player_.getUnit(gid);
                 if(aiunit != null) cleaningOldOrder(aiunit,ord);
+                // The unit no longer counts in its project either.
+                if (ord.pidx != AProj.NO_PROJ) player_.aproj_.getProj(ord.pidx).n_asgn -= 1;
                 storage_.removeAOrd(ord);
             }
         }
