@@ -88,12 +88,12 @@ namespace com.zennedex.empire.newengine.ai.edie
         public int cumVecTotals = 0;
 
         /// <summary>
-        /// Re-enables all 18 order types. A type is switched off once a unit has been given it, so
+        /// Re-enables all order types. A type is switched off once a unit has been given it, so
         /// later recalculations for the same unit try something else.
         /// </summary>
         public void resetOrderOk()
         {
-            for(int i=0;i<18;i++) order_ok[i] = true;
+            for(int i=0;i<AIOrderType.N_ARD;i++) order_ok[i] = true;
         }
 
         /// <summary>
@@ -104,10 +104,9 @@ namespace com.zennedex.empire.newengine.ai.edie
         uint last_unit_calced = 0;
         CLoc last_loc_calced = null;
         /// <summary>
-        /// One flag per AIOrderType, indexed by value_. The size 18 is repeated in resetOrderOk,
-        /// the loading constructor and encodeAttr, so all four must change together.
+        /// One flag per AIOrderType, indexed by value_.
         /// </summary>
-        private readonly bool[] order_ok = new bool[18];
+        private readonly bool[] order_ok = new bool[AIOrderType.N_ARD];
 
         /* Selector Control */
         private readonly int[] myV = new int[9];
@@ -2862,7 +2861,7 @@ namespace com.zennedex.empire.newengine.ai.edie
             buildMaps();
 
             // Attributes
-            for (int i = 0; i < 18; i++)
+            for (int i = 0; i < AIOrderType.N_ARD; i++)
             {
                 if (!caMap.ContainsKey(ORD_OK_ATTR_PREFIX + Convert.ToString(i)))
                     order_ok[i] = false;
@@ -2888,7 +2887,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 
         public void encodeAttr(CEncodedObjectOutputBufferI output)
         {
-            for (int i = 0; i < 18; i++)
+            for (int i = 0; i < AIOrderType.N_ARD; i++)
                 output.addAttr(ORD_OK_ATTR_PREFIX + Convert.ToString(i), EncodeUtil.makeBoolString(order_ok[i]));
         }
 
