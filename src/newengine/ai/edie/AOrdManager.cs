@@ -2871,18 +2871,18 @@ namespace com.zennedex.empire.newengine.ai.edie
 
             // Children
 
-            bin.nextTag("AORDS");
+            bin.nextTag(AOrd.TAGS);
             // Orders are read until the AORDS end tag.
             if (bin.hasChildren())
             {
                 bin.firstChild();
-                while (!bin.reachedEndTag("AORDS"))
+                while (!bin.reachedEndTag(AOrd.TAGS))
                 {
                     AOrd aord = new AOrd(bin);
                     storage_.addAOrd(aord);
                 }
             }
-            bin.endTag("AORDS");
+            bin.endTag(AOrd.TAGS);
         }
 
         public void encodeAttr(CEncodedObjectOutputBufferI output)
@@ -2893,7 +2893,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 
         public void encodeChildren(CEncodedObjectOutputBufferI output)
         {
-            output.openObject("AORDS");
+            output.openObject(AOrd.TAGS);
             List<AOrd> beforeList = storage_.getListForWalk();
             for (int ind = 0; ind < beforeList.Count; ind++) beforeList[ind].encode(output);
             output.objectEnd();
