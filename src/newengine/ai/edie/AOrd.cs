@@ -11,10 +11,10 @@ namespace com.zennedex.empire.newengine.ai.edie {
         public readonly uint gid_;
     
         /// <summary>
-        /// A new order starts with no type and pidx -1.
+        /// A new order starts with no type and pidx AProj.NO_PROJ.
         /// </summary>
         public AIOrderType otype_ = AIOrderType.ARD_NONE;
-        public int pidx = -1;
+        public int pidx = AProj.NO_PROJ;
         public readonly ATgtOrd tord = new ATgtOrd();
         
         public const string TAGS = "AORDS";

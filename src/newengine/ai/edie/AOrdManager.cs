@@ -448,7 +448,7 @@ namespace com.zennedex.empire.newengine.ai.edie
                     continue;
 
                 // Units in a project are kept longer; 140 becomes 210.
-                if (aiOrd.pidx != -1) incZ = incZ * 3 / 2;
+                if (aiOrd.pidx != AProj.NO_PROJ) incZ = incZ * 3 / 2;
 
                 // Scales the score by how this type stands against its wanted ratio, so owning
                 // more of the type lowers it. For example, incZ 100, uratio 2, 60 units, s_uratio
@@ -1755,14 +1755,14 @@ namespace com.zennedex.empire.newengine.ai.edie
         /// </summary>
         private bool proj_ord(CUnit aiunit, AOrd aord_ptr)
         {
-            if (aord_ptr.pidx == -1) return false;
+            if (aord_ptr.pidx == AProj.NO_PROJ) return false;
             AProj aproj = player_.aproj_.getProj(aord_ptr.pidx);
             CLoc aiUnitLoc = aiunit.getLoc();
 
             switch (aproj.type)
             {
-                case 2:
-                case 3:
+                case AProj.P_CAPTURE:
+                case AProj.P_INVADE:
                     CProducerUnit mp_cptr = player_.getAllKnownCityById(aproj.tnum);
                     CLoc mp_tcptrLoc = mp_cptr.getLoc();
                     if (aiunit.entry_.canCityCapture())
@@ -1786,10 +1786,11 @@ namespace com.zennedex.empire.newengine.ai.edie
                         }
                     }
                     break;
-                case 1:
-                case 4:
-                    // An aircraft in a type 1 or 4 project flies back to the home nearest the
-                    // project square once it is more than half its remaining reach from that home.
+                case AProj.P_PROTECT:
+                case AProj.P_PROTUNI:
+                    // An aircraft in a protect or protect-unit project flies back to the home
+                    // nearest the project square once it is more than half its remaining reach
+                    // from that home.
                     if (aiunit.entry_.lsaCode() == "A")
                     {
                         CLoc uLoc = aiunit.getLoc();
@@ -1829,9 +1830,9 @@ namespace com.zennedex.empire.newengine.ai.edie
                         }
                     }
                     break;
-                case 0:
-                    // Type 0 always yields a move to the project square, even when the unit is
-                    // already there.
+                case AProj.P_KILLUNI:
+                    // A kill-unit project always yields a move to the project square, even when
+                    // the unit is already there.
                     aord_ptr.otype_ = AIOrderType.ARD_MOVELOC;
                     aord_ptr.tord.loc.set(aproj.tloc);
                     return true;
@@ -1926,7 +1927,7 @@ namespace com.zennedex.empire.newengine.ai.edie
             // The project order is used only outside the EB and ES sets, when proj_ord succeeded
             // and its type is still allowed. Otherwise the normal search for the unit's domain
             // runs and overwrites it.
-            if (!(player_.query_.unitSetKey() != "EBUNITS" && player_.query_.unitSetKey() != "ESUNITS" && aord_ptr.pidx != -1 && pord) || !order_ok[aord_ptr.otype_.value_])
+            if (!(player_.query_.unitSetKey() != "EBUNITS" && player_.query_.unitSetKey() != "ESUNITS" && aord_ptr.pidx != AProj.NO_PROJ && pord) || !order_ok[aord_ptr.otype_.value_])
             {
                 if (aiunit.entry_.lsaCode() == "L")
                 {

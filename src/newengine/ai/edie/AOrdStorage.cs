@@ -135,7 +135,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 
 		
 		/// <summary>
-		/// Side effect: every matched order has its pidx reset to -1.
+		/// Side effect: every matched order has its pidx reset to AProj.NO_PROJ.
 		/// </summary>
 		public List<AOrd> pullProjAOrd(int pidx)
 		{
@@ -144,7 +144,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 			for (int i = 0; i < aordVec.Count; i++) {
 				AOrd aOrd = aordVec[i];
 				if(aOrd.pidx == pidx) {
-					aOrd.pidx = -1;
+					aOrd.pidx = AProj.NO_PROJ;
 					active_orders.Add(aOrd);
 				}
 			}

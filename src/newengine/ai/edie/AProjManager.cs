@@ -400,7 +400,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 		public void check_uproj (CUnit aiunit, AOrd aord_ptr)
 		{
 			int best_value = 0;
-			int best_pidx = -1;
+			int best_pidx = AProj.NO_PROJ;
 			int load = player_.getLoad (aiunit);
 			CUnit trans = player_.getObjectById (aiunit.host_);
 			
@@ -408,12 +408,12 @@ namespace com.zennedex.empire.newengine.ai.edie
 			// units with damage of at least (maxHits + 2) / 3; for maxHits 10 that is 4.
 			if ((load == 0 && aiunit.utype_ == "TR") || (trans != null && !trans.entry_.isCity() && aiunit.entry_.lsaCode () == "L") || aiunit.dmg_ >= (aiunit.entry_.maxHits () + 2) / 3) {
 				player_.elogger_.info (aiunit + " losing project due to no load clause");
-				this.assign_uproj (aiunit, aord_ptr, -1);
+				this.assign_uproj (aiunit, aord_ptr, AProj.NO_PROJ);
 				return;
 			}
 			
-			if (aord_ptr.pidx == -1) {
-				best_value = 0; best_pidx = -1;
+			if (aord_ptr.pidx == AProj.NO_PROJ) {
+				best_value = 0; best_pidx = AProj.NO_PROJ;
 			}
 			else {
 				// The current project is scaled by 4/3, so switching needs a clear margin: an
@@ -421,7 +421,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 				best_value = 4*this.eval_uproj (aord_ptr.pidx, 0, aiunit, aord_ptr)/3;
 				best_pidx = aord_ptr.pidx;
 				if (best_value <= 0) {
-					best_value = 0; best_pidx = -1;
+					best_value = 0; best_pidx = AProj.NO_PROJ;
 				}
 			}
 			
@@ -523,7 +523,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 
 			// Remove the unit from its current assigned project.
 
-			if (aord_ptr.pidx != -1) {
+			if (aord_ptr.pidx != AProj.NO_PROJ) {
 				AProj ptr = getProj (aord_ptr.pidx);
 				// The cost is taken before n_asgn drops, matching the join step, which raises
 				// n_asgn before subtracting, so leaving returns exactly what joining took.
@@ -537,7 +537,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 			aord_ptr.pidx = pidx;
 			// aord_ptr may be a copy, so the stored order takes the new project too.
 			this.aord_.readAOrd (aiunit.gid_).pidx = pidx;
-			if (pidx != -1) {
+			if (pidx != AProj.NO_PROJ) {
 				AProj aptr = getProj (aord_ptr.pidx);
 				aptr.n_asgn += 1;
 				aptr.value -= this.value_add_unit (aptr, aiunit.utype_);
