@@ -1426,7 +1426,7 @@ namespace com.zennedex.empire.newengine.ai.edie
         /// </summary>
         private void find_newbase(CUnit aiunit, AOrd aord_ptr, int mx_range)
         {
-            bool found__mx = false;
+            bool tableFull = false;
             CProbTbl ptab = new CProbTbl(NS_BASE, player_.random_);
             List<CLoc> bvec = new List<CLoc>();
 
@@ -1467,14 +1467,14 @@ namespace com.zennedex.empire.newengine.ai.edie
                         // Stops at NS_BASE entries, the count the table was created with.
                         if (bvec.Count >= NS_BASE)
                         {
-                            found__mx = true;
+                            tableFull = true;
                             break;
                         }
                     }
                 }
             }
 
-            if (!found__mx)
+            if (!tableFull)
             {
                 if (order_ok[AIOrderType.ARD_MOVEUNI.value_])
                 {
@@ -1519,7 +1519,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 
                             if (bvec.Count >= NS_BASE)
                             {
-                                found__mx = true;
+                                tableFull = true;
                                 break;
                             }
                         }
@@ -1794,16 +1794,16 @@ namespace com.zennedex.empire.newengine.ai.edie
                     if (aiunit.entry_.lsaCode() == "A")
                     {
                         CLoc uLoc = aiunit.getLoc();
-                        CUnit charliePtr = get_home_loc(aiunit, aproj.tloc, false);
-                        CLoc charLoc = (charliePtr == null) ? null : charliePtr.getLoc();
-                        if (charLoc != null)
+                        CUnit homeUnit = get_home_loc(aiunit, aproj.tloc, false);
+                        CLoc homeLoc = (homeUnit == null) ? null : homeUnit.getLoc();
+                        if (homeLoc != null)
                         {
-                            int val = player_.mapUtil_.getLocRange(charLoc, uLoc);
+                            int val = player_.mapUtil_.getLocRange(homeLoc, uLoc);
                             int llimit = (aiunit.rmvr_ * aiunit.entry_.mvs() + aiunit.rmvs_);
                             if (val > (llimit / 2))
                             {
                                 aord_ptr.otype_ = AIOrderType.ARD_MOVELOC;
-                                aord_ptr.tord.loc.set(charLoc);
+                                aord_ptr.tord.loc.set(homeLoc);
                                 return true;
                             }
                         }
@@ -2556,9 +2556,9 @@ namespace com.zennedex.empire.newengine.ai.edie
                     /* Check move ability, forces us often to stay */
                     int mv = player_.mv_cost(tloc, aiunit.level_, aiunit);
 
-                    // foo_f is taken before the bombard substitution, so a square reachable only
-                    // by bombarding is scored without the neighbour scan.
-                    bool foo_f = mv != int.MaxValue && mv >= 0 && mv <= aiunit.rmvs_;
+                    // canMove is taken before the bombard substitution, so a square reachable
+                    // only by bombarding is scored without the neighbour scan.
+                    bool canMove = mv != int.MaxValue && mv >= 0 && mv <= aiunit.rmvs_;
 
                     if (mv == int.MaxValue && aiunit.entry_.canSeaBombardAttack()) mv = 1;
                     if (mv != int.MaxValue && mv >= 0 && mv <= aiunit.rmvs_)
@@ -2566,7 +2566,7 @@ namespace com.zennedex.empire.newengine.ai.edie
                         myTloc[j] = tloc;
                         // Added to what the slot already holds, so a raise from the square
                         // opposite is kept.
-                        myV[j] += eval_mloc(aiunit, aord_ptr, tloc, foo_f);
+                        myV[j] += eval_mloc(aiunit, aord_ptr, tloc, canMove);
                         if (myV[j] < 0)
                         {
                             // A negative square raises the square at CMapUtil.rdir_tab[j] by a
@@ -2697,11 +2697,11 @@ namespace com.zennedex.empire.newengine.ai.edie
                             // land unit of an isEvilHuman player adds 100.
                             int tv = -65 + player_.random_.nextInt(20) + player_.agres / 5 + value_of_attack(aiunit, brd, loc);
                             if (aord_ptr.otype_ == AIOrderType.ARD_ATTUNIT && aord_ptr.tord.loc.areEqual(loc)) tv += 5 + player_.random_.nextInt(20);
-                            CPlayer witem = player_.players_[brd.owner_];
+                            CPlayer ownerPlayer = player_.players_[brd.owner_];
                             player_.elogger_.info("1- Calc v " + Convert.ToString(tv) + " for " + aiunit + " vs " + brd);
                             v += tv;
                             if (brd.utype_ == "TR") v += 100;
-                            if (witem.isEvilHuman() && brd.entry_.isLand())
+                            if (ownerPlayer.isEvilHuman() && brd.entry_.isLand())
                             {
                                 int evils = player_.random_.nextInt(5);
                                 if (evils == 0) v += 100;

@@ -606,7 +606,7 @@ namespace com.zennedex.empire.newengine.ai.edie {
                 if (unit.owner_ == -1)
                     continue;
 
-                int theat = 0;
+                int unitThreat = 0;
                 int dist = mapUtil_.getLocRange(loc, unit.getLoc());
 
                 if (unit.entry_.lsaCode() == "L")
@@ -631,14 +631,14 @@ namespace com.zennedex.empire.newengine.ai.edie {
                             // Armor loses 1 point per 2 squares and other land units 1 per square.
                             // At distance 10 armor scores 6 and other units 1.
                             if (unit.utype_ == "AR")
-                                theat = 11 - dist / 2;
+                                unitThreat = 11 - dist / 2;
                             else
-                                theat = Math.Max(0, 11 - dist);
+                                unitThreat = Math.Max(0, 11 - dist);
 
                             if (unit.owner_ != position_)
-                                enemyLandDangerFactor += theat;
+                                enemyLandDangerFactor += unitThreat;
                             else
-                                friendLandDangerFactor += theat;
+                                friendLandDangerFactor += unitThreat;
                         }
                     }
                 }
@@ -648,28 +648,28 @@ namespace com.zennedex.empire.newengine.ai.edie {
                         continue;
                     // Ships score their threat_val less 1 per 3 squares, never below 0. Types with
                     // no threat_val score 0.
-                    theat = Math.Max(0, utmaps_.threat_val.ContainsKey(unit.utype_) ? utmaps_.threat_val.valueOf(unit.utype_) - (dist / 3) : 0);
+                    unitThreat = Math.Max(0, utmaps_.threat_val.ContainsKey(unit.utype_) ? utmaps_.threat_val.valueOf(unit.utype_) - (dist / 3) : 0);
 
                     if (unit.owner_ != position_)
-                        enemyShipDangerFactor += theat;
+                        enemyShipDangerFactor += unitThreat;
                     else
-                        friendShipDangerFactor += theat;
+                        friendShipDangerFactor += unitThreat;
                 }
                 else // must be air
                 {
                     // Scored like ships but losing 1 per 4 squares, and added to both land and sea
                     // sums.
-                    theat = Math.Max(0, utmaps_.threat_val.ContainsKey(unit.utype_) ? utmaps_.threat_val.valueOf(unit.utype_) - (dist / 4) : 0);
+                    unitThreat = Math.Max(0, utmaps_.threat_val.ContainsKey(unit.utype_) ? utmaps_.threat_val.valueOf(unit.utype_) - (dist / 4) : 0);
 
                     if (unit.owner_ != position_)
                     {
-                        enemyShipDangerFactor += theat;
-                        enemyLandDangerFactor += theat;
+                        enemyShipDangerFactor += unitThreat;
+                        enemyLandDangerFactor += unitThreat;
                     }
                     else
                     {
-                        friendShipDangerFactor += theat;
-                        friendLandDangerFactor += theat;
+                        friendShipDangerFactor += unitThreat;
+                        friendLandDangerFactor += unitThreat;
                     }
                 }
             }
