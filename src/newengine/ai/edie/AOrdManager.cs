@@ -401,7 +401,7 @@ namespace com.zennedex.empire.newengine.ai.edie
                 if (aord.otype_ == AIOrderType.ARD_AR_LOAD && city != null && city.owner_ == player_.position_ && aiUnit != null)
                 {
                     int to_set = tda.f.n_ar_load + aiUnit.entry_.portage();
-                    tda.f.n_ar_load = Math.Min(to_set, (int)byte.MaxValue);
+                    tda.f.n_ar_load = Math.Min(to_set, byte.MaxValue);
                 }
                 else if (aord.otype_ == AIOrderType.ARD_TR_WAIT && city != null && city.owner_ == player_.position_ && aiUnit != null)
                 {

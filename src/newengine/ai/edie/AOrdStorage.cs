@@ -112,7 +112,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 
 			// The old type must be read before set() overwrites otype_, so the stored object moves
 			// between per-type lists first.
-			if ((object)aord_ptr.otype_ != (object)tnaord.otype_) {
+			if (aord_ptr.otype_ != tnaord.otype_) {
 				removeFromList(byOrderType [aord_ptr.otype_], gid);
 				byOrderType[tnaord.otype_].Add(aord_ptr);
 			}

@@ -95,7 +95,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 
                     AOrd aord = aord_.readAOrd(iunit.gid_);
 
-                    if ((object)aord.otype_ != (object)AIOrderType.ARD_ATTCITY) continue;
+                    if (aord.otype_ != AIOrderType.ARD_ATTCITY) continue;
                 }
 
                 AProj proj_ptr = find_uproj(iunit.gid_);
