@@ -2662,8 +2662,8 @@ namespace com.zennedex.empire.newengine.ai.edie
                         int tmp_v = -65 + player_.random_.nextInt(20) + player_.agres / 5 + value_of_bomb(aiunit.utype_, aiunit.entry_.bombEff(), tcptr);
                         if (aord_ptr.otype_ == AIOrderType.ARD_ATTCITY && aord_ptr.tord.cgid_ == tcptr.gid_) tmp_v += 10;
                         // The bomb score is added when it is negative, or when hate for the owner
-                        // is above -10.
-                        if (tmp_v < 0 || player_.hate[tcptr.owner_] > -10) v += tmp_v;
+                        // is above MIN_HATE.
+                        if (tmp_v < 0 || player_.hate[tcptr.owner_] > EDIEPlayer.MIN_HATE) v += tmp_v;
                     }
                     else v -= 1000;
                 }
