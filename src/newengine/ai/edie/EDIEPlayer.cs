@@ -174,7 +174,6 @@ namespace com.zennedex.empire.newengine.ai.edie {
                 cheat_.immuneToDrain(position_);
             }
 
-            String s = query_.unitSetKey();
             checkSubmerge_ = "EEUNITS" == query_.unitSetKey();
         }
 
