@@ -2703,8 +2703,7 @@ namespace com.zennedex.empire.newengine.ai.edie
                             if (brd.utype_ == "TR") v += 100;
                             if (ownerPlayer.isEvilHuman() && brd.entry_.isLand())
                             {
-                                int evils = player_.random_.nextInt(5);
-                                if (evils == 0) v += 100;
+                                if (player_.random_.nextInt(5) == 0) v += 100;
                             }
                             player_.elogger_.info("1- Calc value " + Convert.ToString(v) + " for " + aiunit + " vs " + brd);
                         }
@@ -2910,8 +2909,7 @@ namespace com.zennedex.empire.newengine.ai.edie
 
 
             List<AOrd> tmpVec = storage_.getListForWalk();
-            int b_size = tmpVec.Count;
-            for (int ind = 0; ind < b_size; ind++) before.Add(tmpVec[ind]);
+            for (int ind = 0; ind < tmpVec.Count; ind++) before.Add(tmpVec[ind]);
 
             for (int ind = 0; ind < before.Count; ind++)
             {

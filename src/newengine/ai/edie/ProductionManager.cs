@@ -44,8 +44,7 @@ namespace com.zennedex.empire.newengine.ai.edie {
 			System.Collections.Generic.List<string> list_opts = cptr.entry_.produceables();
 			int unt_k;
 			for (unt_k = 0; unt_k < list_opts.Count; unt_k++) {
-				string stmp = list_opts[unt_k];
-				cities_ct.SetValue(stmp, 0);
+				cities_ct.SetValue(list_opts[unt_k], 0);
 			}
 			// Starts at 1 to count this city, which the loop below skips.
 			int cit_ct = 1;
@@ -74,8 +73,7 @@ namespace com.zennedex.empire.newengine.ai.edie {
 					}
 					// cities_ct counts other owned cities per type in production. Idle ones count
 					// under "CNUT" and also in num_citys.
-					int jcc_ct = cities_ct.valueOf(codv) + 1;
-					cities_ct.SetValue(codv, jcc_ct);
+					cities_ct.SetValue(codv, cities_ct.valueOf(codv) + 1);
 				}
 				if (player_.cheat_.getLandMassId(player_.position_, ib_locv) == mLandMassId) {
 					if (ib_ctmp.owner_ == -1) e_cap_city_ct++;
@@ -101,8 +99,7 @@ namespace com.zennedex.empire.newengine.ai.edie {
 						int xsp = 2;
 						if (id_sptmp.utype_ == "AR") xsp = 3;
 						cur_totbt += xsp;
-						CLoc spl = id_sptmp.getLoc();
-						near_city = System.Math.Min(near_city, player_.mapUtil_.getLocRange(cptr_loc, spl));
+						near_city = System.Math.Min(near_city, player_.mapUtil_.getLocRange(cptr_loc, id_sptmp.getLoc()));
 					}
 				}
 				int id_un;
@@ -203,8 +200,7 @@ namespace com.zennedex.empire.newengine.ai.edie {
 			}
 			if (!do_frc) {
 				do {
-					int cct_tr = cities_ct.valueOf("TR");
-					if (cct_tr > 0) break;
+					if (cities_ct.valueOf("TR") > 0) break;
 					if (!player_.map_.next2Sea(cptr_loc)) break;
 					utyp_id = "TR";
 					do_frc = true;
