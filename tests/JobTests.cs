@@ -17,7 +17,7 @@ public class JobTests {
     private const string EE = "set EEUNITS\nexploration on\ndrain 80\nseed 3\n" + SEATS + TestWorld.MAP;
 
     [Fact]
-    public void Job01_SetupDescription_hintsAndBuildSets() {
+    public void SetupDescription_hintsAndBuildSets() {
         EDIEAI factory = new EDIEAI();
         CDLLHints h = factory.getHints();
         Assert.Equal("EDIE", h.info_.key_);
@@ -31,7 +31,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job02_NewPlayer_leaderFromFileThenNameHintThenPool() {
+    public void NewPlayer_leaderFromFileThenNameHintThenPool() {
         TestWorld w = new TestWorld(EE + "city 0 2 2 IN 100 - Anvil\n");
         string names = Path.Combine(w.dir_, "names.txt");
         File.WriteAllText(names, "\n  Hannibal \n");
@@ -48,7 +48,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job03_GameStart_hateInterestAndMuddledRatios() {
+    public void GameStart_hateInterestAndMuddledRatios() {
         TestWorld w = new TestWorld(EE + "city 0 2 2 IN 100 - Anvil\n");
         EDIEPlayer p = w.create(0);
         p.processEvent(new CGameEvent("GSE", 0), p.realLog_);
@@ -70,7 +70,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job04_StartOfTurn_reviewDueAndReportedCitiesQueued() {
+    public void StartOfTurn_reviewDueAndReportedCitiesQueued() {
         TestWorld w = new TestWorld(EE + "city 0 2 2 IN 100 - Anvil\n");
         EDIEPlayer p = w.create(0);
         List<CProductionReportData> reports = new List<CProductionReportData>();
@@ -83,7 +83,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job05_StrategyReview_ratiosThreatAndProjects() {
+    public void StrategyReview_ratiosThreatAndProjects() {
         TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\ncity -1 3 3 CNUT 100 - Fallow\nunit 0 IN 2 2\nunit 1 IN 4 1\n"
             + "city 0 10 4 CNUT 100 - Harbour\nunit 2 BB 11 4\n");
         EDIEPlayer p = w.create(0);
@@ -102,7 +102,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job06_CityProduction_idleCityGetsABuild() {
+    public void CityProduction_idleCityGetsABuild() {
         TestWorld w = new TestWorld("set EBUNITS\ndrain 80\n" + SEATS + TestWorld.MAP + "city 0 2 2 CNUT 100 - Anvil\n");
         w.create(0);
         w.game_.playTurn();
@@ -111,7 +111,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job07_UnitOrders_armyAttacksTheEnemyNextToIt() {
+    public void UnitOrders_armyAttacksTheEnemyNextToIt() {
         TestWorld w = new TestWorld(EE + "unit 0 IN 2 2\nunit 2 IN 3 2\n");
         EDIEPlayer p = w.create(0);
         CUnit army = p.units_[0];
@@ -121,7 +121,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job08_UnitDeath_deadUnitLeavesOrdersQueueAndTargets() {
+    public void UnitDeath_deadUnitLeavesOrdersQueueAndTargets() {
         TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\nunit 0 AC 5 2\nunit 0 FI 2 2\nunit 0 FI 2 2\nunit 0 FI 2 2\nunit 1 DE 6 4\n");
         EDIEPlayer p = w.create(0);
         w.game_.playTurn();
@@ -155,7 +155,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job09_HoldingTurn_acknowledgedThenResumedWithTheReviewDue() {
+    public void HoldingTurn_acknowledgedThenResumedWithTheReviewDue() {
         TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\ncity -1 3 3 CNUT 100 - Fallow\nunit 0 IN 2 2\n");
         EDIEPlayer p = w.create(0);
         w.game_.holdAt(1, 1);
@@ -167,7 +167,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job10_Progress_reachesTheEndOfTheTurn() {
+    public void Progress_reachesTheEndOfTheTurn() {
         TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\nunit 0 IN 2 2\n");
         w.create(0);
         Assert.Equal(0u, w.game_.seats_[0].progress_);
@@ -176,7 +176,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job11_TalkSmack_tauntsGoToTheHumanOnlyWithTheOption() {
+    public void TalkSmack_tauntsGoToTheHumanOnlyWithTheOption() {
         TestWorld w = new TestWorld(EE + "city 0 2 2 CNUT 100 - Anvil\ncity 1 9 2 CNUT 100 - Harrow\n");
         EDIEPlayer smacker = w.create(0, w.hints("TSMACK", "true"));
         EDIEPlayer quiet = w.create(1);
@@ -194,7 +194,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job12_DrainImmunity_askedOnCreationAndOnReload() {
+    public void DrainImmunity_askedOnCreationAndOnReload() {
         TestWorld w = new TestWorld("set EEUNITS\ndrain 250\n" + SEATS + TestWorld.MAP + "city 0 2 2 CNUT 100 - Anvil\ncity 1 9 2 CNUT 100 - Harrow\n");
         EDIEPlayer immune = w.create(0, w.hints(AIPlayerData.IMMUNE, "true"));
         EDIEPlayer other = w.create(1);
@@ -210,7 +210,7 @@ public class JobTests {
     }
 
     [Fact]
-    public void Job13_SaveAndReload_playerComesBackAndPlaysOn() {
+    public void SaveAndReload_playerComesBackAndPlaysOn() {
         TestWorld w = new TestWorld(EE + "city 0 2 2 IN 100 - Anvil\ncity -1 3 4 CNUT 100 - Fallow\ncity 1 9 2 IN 100 - Harrow\n"
             + "unit 0 IN 2 2\nunit 0 TR 5 2\nunit 1 IN 9 2\nunit 1 FI 9 2\n");
         w.create(0);
