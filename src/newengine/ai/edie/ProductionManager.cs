@@ -215,7 +215,7 @@ namespace com.zennedex.empire.newengine.ai.edie {
 						int prod_tm = -1;
 						string ccodv = unit_types[i_ut];
 						if (ccodv == "CNUT") continue;
-						UnitQueryI chk_modesv = player_.query_.unitQuery(ccodv);
+						UnitQueryI typeQuery = player_.query_.unitQuery(ccodv);
 						// Remaining turns are clamped to at least 1 because they divide the score.
 						if (ccodv == cptr.producing_)
 							prod_tm = System.Math.Max(1, cptr.turnsToCompletion_);
@@ -223,7 +223,7 @@ namespace com.zennedex.empire.newengine.ai.edie {
 							prod_tm = this.prod_time(cptr, ccodv, true);
 						// A time of -1 skips the type, and sea-code types are skipped for inland
 						// cities.
-						if (prod_tm == -1 || !player_.map_.next2Sea(cptr_loc) && chk_modesv.lsaCode() == "S")
+						if (prod_tm == -1 || !player_.map_.next2Sea(cptr_loc) && typeQuery.lsaCode() == "S")
 							continue;
 						// Integer math, and s_uratio must be non-zero. For example, ratio 20,
 						// total 50, s_uratio 500, count 2 gives 100*20*50/1000 = 100, which is
